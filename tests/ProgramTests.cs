@@ -27,7 +27,7 @@ public class ProgramTests
         string marker = Path.Combine(dir, "started");
         string app = Make("app", "old");
         string newApp = Make("app.new", "#!/bin/sh\ntouch '" + marker + "'\n");
-        File.SetUnixFileMode(newApp, (UnixFileMode)0b111_000_000);
+        File.SetUnixFileMode(newApp, UnixFileMode.UserRead | UnixFileMode.UserExecute);
         string db = Make("db", "old");
         string newDb = Make("db.new", "new");
 
